@@ -49,8 +49,7 @@ namespace Revit_Converter_Generic
                 message.Text = vm.Message;
                 message.ForeColor = vm.Is_Success ? Color.DarkGreen : Color.Red;
             };
-            add_row("", message);
-            add_row("", button("Tutorial", vm.OpenTutorial), button("Confirm", confirm), button("Cancel", () => DialogResult = DialogResult.Cancel));
+            add_row("", message, button("Tutorial", vm.OpenTutorial), button("Confirm", confirm), button("Cancel", () => DialogResult = DialogResult.Cancel));
             Controls.Add(table);
         }
 
@@ -63,7 +62,7 @@ namespace Revit_Converter_Generic
 
         void add_row(string label, Control control, params Button[] buttons)
         {
-            var button_panel = new FlowLayoutPanel { AutoSize = true };
+            var button_panel = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
             button_panel.Controls.AddRange(buttons);
             control.Dock = DockStyle.Fill;
             table.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
