@@ -316,7 +316,7 @@ namespace Revit_Converter_Generic
                     OverrideGraphicSettings over = view.GetFilterOverrides(filter.Id);
                     over.SetSurfaceForegroundPatternId(fill_id);
                     over.SetSurfaceForegroundPatternColor(filter_color_mapping[filter.Name]);
-                    over.SetSurfaceBackgroundPatternVisible(true);
+                    over.SetSurfaceForegroundPatternVisible(true);
                     over.SetCutForegroundPatternId(fill_id);
                     over.SetCutForegroundPatternColor(filter_color_mapping[filter.Name]);
                     over.SetCutForegroundPatternVisible(true);

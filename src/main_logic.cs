@@ -17,7 +17,7 @@ namespace Revit_Converter_Generic
 
         /// <summary>
         /// Returns an empty string on full success. Otherwise it returns the save error and failure
-        /// text, or the message from a failed transaction start.
+        /// text, or the message from a failed settings compile, transaction start or commit.
         /// </summary>
         public static string start_conversion(
             ExternalCommandData commandData, confirm_vm_base vm, Document active_doc, string[] paths,
@@ -42,14 +42,13 @@ namespace Revit_Converter_Generic
             string compile_msg;
 
             settings_compiler compiler = vm.compiler;
-            if (vm.Is_Settings_Checked)
+            if (vm.Is_Settings_Checked && !compiler.compile_string(vm.Settings_Content, out compile_msg))
             {
-                // The compile result is ignored. With settings off, whatever commands the compiler
-                // already holds are still used.
-                compiler.compile_string(vm.Settings_Content, out compile_msg);
+                return compile_msg;
             }
+            var cmds = vm.Is_Settings_Checked ? compiler.cmds : new List<user_command>();
             rfa_converter rfa = new rfa_converter();
-            var set_template_cmd = compiler.cmds.FirstOrDefault(x => x.command_name == "set-family-template");
+            var set_template_cmd = cmds.FirstOrDefault(x => x.command_name == "set-family-template");
             // With no template command, the empty name sends family_template_path to the default
             // template.
             string user_specificed_template_name = set_template_cmd == null ? "" : set_template_cmd.tokens[0];
@@ -64,9 +63,9 @@ namespace Revit_Converter_Generic
             ph.set_parameter_list(header_value_list);
             ph.set_key_attribute(vm.Key_Attribute);
             ph.set_parameter_rules(rule);
-            ph.user_cmds = compiler.cmds;
+            ph.user_cmds = cmds;
 
-            rh.user_cmds = compiler.cmds;
+            rh.user_cmds = cmds;
 
             if (vm.Is_Transform_Checked)
             {
@@ -116,7 +115,10 @@ namespace Revit_Converter_Generic
                 }
             }
 
-            rh.commit_document_transaction();
+            if (!rh.commit_document_transaction())
+            {
+                return "The placement was rolled back.";
+            }
             // Parameters are filled only after the placement transaction commits, so they act on
             // elements that are already placed.
             ph.fill_parameters_to_families();

@@ -26,9 +26,9 @@ namespace Revit_Converter_Generic
                 // one, and DeleteAllWarnings removes the rest, so no warning stays either way.
                 if (failure.GetSeverity() == Autodesk.Revit.DB.FailureSeverity.Error)
                 {
-                    // Error-level failure; drop all warnings and proceed with commit
+                    // Error-level failure; drop all warnings and roll back
                     failuresAccessor.DeleteAllWarnings();
-                    return Autodesk.Revit.DB.FailureProcessingResult.ProceedWithCommit;
+                    return Autodesk.Revit.DB.FailureProcessingResult.ProceedWithRollBack;
                 }
                 // Warning-level failure; delete it
                 failuresAccessor.DeleteWarning(failure);

@@ -46,6 +46,13 @@ namespace tests
                 Assert.Contains(string.Format("filter Walls elements={0},{1}", instances[0].Split(' ')[1], instances[2].Split(' ')[1]), lines);
                 Assert.Equal(2, lines.Count(x => x.StartsWith("view ") && x.Contains("Walls cut=(255,0,0)") && x.Contains("Pipes cut=(0,0,255)")));
                 Assert.Contains("view Architectural Plan (template) filters=[] hidden=[]", lines);
+
+                vm.Settings_Content = "bogus";
+                Assert.Equal("line 1: unknown command bogus", project.convert(vm));
+                vm.Is_Settings_Checked = false;
+                vm.Files = new[] { project.path("b") };
+                Assert.Equal("", project.convert(vm));
+                Assert.Contains(project.listing(), x => x.Contains("family=slab type=slab"));
             }
         }
 
@@ -112,7 +119,7 @@ namespace tests
                 Assert.True(rh.start_document_transaction(out msg));
                 Assert.False(rh.start_document_transaction(out msg));
                 project.doc.failures.AddRange(severities.Split(',').Select(x => new FailureMessageAccessor(x == "W" ? FailureSeverity.Warning : FailureSeverity.Error)));
-                rh.commit_document_transaction();
+                Assert.Equal(left == "", rh.commit_document_transaction());
                 Assert.Equal(left, string.Join(",", project.doc.failures.Select(x => x.GetSeverity().ToString()[0])));
             }
         }

@@ -13,7 +13,6 @@ namespace Telvotro_Lib
 
         public bool Is_Success { get; private set; }
 
-        /// <summary>Stores the value and raises PropertyChanged for the calling property.</summary>
         protected void set_field<T>(ref T field, T value, [CallerMemberName] string property_name = null)
         {
             field = value;

@@ -50,9 +50,9 @@ namespace rfa_converter_generic
             }
         }
 
-        public void commit_document_transaction()
+        public bool commit_document_transaction()
         {
-            document_transaction.Commit();
+            return document_transaction.Commit() == TransactionStatus.Committed;
         }
 
         public bool place_rfas(out string msg, out Dictionary<ElementId, string> uids)

@@ -40,7 +40,7 @@ namespace Autodesk.Revit.UI
 {
     using Autodesk.Revit.ApplicationServices;
 
-    public enum Result { Succeeded = 0, Cancelled = 1 }
+    public enum Result { Succeeded, Cancelled }
 
     public interface IExternalCommand
     {
@@ -75,7 +75,7 @@ namespace Autodesk.Revit.UI
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Manual = 1 }
+    public enum TransactionMode { Manual }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute

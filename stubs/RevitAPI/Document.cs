@@ -111,9 +111,9 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public enum TransactionStatus { Started = 1, Committed = 3 }
-    public enum FailureSeverity { Warning = 1, Error = 2 }
-    public enum FailureProcessingResult { Continue = 0, ProceedWithCommit = 2 }
+    public enum TransactionStatus { Started, Committed, RolledBack }
+    public enum FailureSeverity { Warning, Error }
+    public enum FailureProcessingResult { Continue, ProceedWithRollBack, ProceedWithCommit }
 
     public interface IFailuresPreprocessor
     {
@@ -150,6 +150,7 @@ namespace Autodesk.Revit.DB
     {
         readonly Document document;
         FailureHandlingOptions options = new FailureHandlingOptions();
+        int first_new_element;
 
         public Transaction(Document document) { this.document = document; }
         public Transaction(Document document, string name) : this(document) { }
@@ -160,6 +161,7 @@ namespace Autodesk.Revit.DB
         {
             if (document.open_transaction != null) throw new InvalidOperationException("Another transaction is already open in this document.");
             document.open_transaction = this;
+            first_new_element = document.elements.Count;
             return TransactionStatus.Started;
         }
 
@@ -169,9 +171,12 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Commit()
         {
             if (document.open_transaction != this) throw new InvalidOperationException("The transaction has not been started.");
-            if (document.failures.Count > 0) options.preprocessor?.PreprocessFailures(new FailuresAccessor { failures = document.failures });
+            var result = document.failures.Count > 0 ? options.preprocessor?.PreprocessFailures(new FailuresAccessor { failures = document.failures }) : null;
             document.open_transaction = null;
-            return TransactionStatus.Committed;
+            if (result != FailureProcessingResult.ProceedWithRollBack)
+                return document.failures.Any(f => f.GetSeverity() == FailureSeverity.Error) ? throw new InvalidOperationException("An error is not resolved.") : TransactionStatus.Committed;
+            document.elements.RemoveRange(first_new_element, document.elements.Count - first_new_element);
+            return TransactionStatus.RolledBack;
         }
 
         public void Dispose() { if (document.open_transaction == this) document.open_transaction = null; }

@@ -41,7 +41,6 @@ namespace Autodesk.Revit.DB
             return parameters[name];
         }
 
-        // The element's line in the saved listing; null leaves it out.
         internal virtual string describe() => null;
     }
 
@@ -132,7 +131,7 @@ namespace Autodesk.Revit.DB
         public FillPattern GetFillPattern() => pattern;
     }
 
-    public enum ViewFamily { ThreeDimensional = 102 }
+    public enum ViewFamily { ThreeDimensional }
 
     public class ViewFamilyType : Element
     {
@@ -220,7 +219,7 @@ namespace Autodesk.Revit.DB
 
         public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) => set("surface_pattern", id);
         public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) => set("surface", color);
-        public OverrideGraphicSettings SetSurfaceBackgroundPatternVisible(bool visible) => set("surface_background_visible", visible);
+        public OverrideGraphicSettings SetSurfaceForegroundPatternVisible(bool visible) => set("surface_visible", visible);
         public OverrideGraphicSettings SetCutForegroundPatternId(ElementId id) => set("cut_pattern", id);
         public OverrideGraphicSettings SetCutForegroundPatternColor(Color color) => set("cut", color);
         public OverrideGraphicSettings SetCutForegroundPatternVisible(bool visible) => set("cut_visible", visible);
@@ -269,7 +268,6 @@ namespace Autodesk.Revit.DB
 
     public static class ElementTransformUtils
     {
-        /// <summary>Turns the instance's location about the axis (right-hand rule) and records the turn.</summary>
         public static void RotateElement(Document document, ElementId elementToRotate, Line axis, double angle)
         {
             document.check_transaction();
