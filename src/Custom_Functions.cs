@@ -123,13 +123,7 @@ namespace Revit_Converter_Generic
                 axis_y = (p.zx - p.xz) / s;
                 axis_z = (p.xy - p.yx) / s;
             }
-            double dx, dy, dz;
-            dx = Unit_Handler.mm_to_foot(p.px);
-            dy = Unit_Handler.mm_to_foot(p.py);
-            dz = Unit_Handler.mm_to_foot(p.pz);
-
-            XYZ p1;
-            p1 = new XYZ(dx, dy, dz);
+            XYZ p1 = new XYZ(Unit_Handler.mm_to_foot(p.px), Unit_Handler.mm_to_foot(p.py), Unit_Handler.mm_to_foot(p.pz));
 
             // The axis must be a bound line of nonzero length, so its end is one axis vector away
             // from the placement point.
@@ -206,7 +200,7 @@ namespace Revit_Converter_Generic
                     {
                         foreach (var category in cats)
                         {
-                            (view as Autodesk.Revit.DB.View).SetCategoryHidden(category.Id, true);
+                            v.SetCategoryHidden(category.Id, true);
                         }
                     }
                 }

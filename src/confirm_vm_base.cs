@@ -177,9 +177,8 @@ namespace Revit_Converter_Generic
             {
                 System.Diagnostics.Process.Start(target);      
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var s = e.Message;
                 User_Handler.WriteLine("You do not have access to the company network.");
             }
 

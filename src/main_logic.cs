@@ -127,9 +127,8 @@ namespace Revit_Converter_Generic
             {
                 active_doc.Save();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var s = e.Message;
                 success_ids_str += "\nProject File is not saved. ";
             }
             if (failure_files_str != string.Empty)
