@@ -12,7 +12,7 @@ namespace Revit_Converter_Generic
         public override double Trans_Z { get { return trans_z; } set { set_field(ref trans_z, value); } }
         public override string[] Files { get { return files; } set { set_field(ref files, value); } }
         public override double Rotation { get { return rotation; } set { set_field(ref rotation, value); } }
-        public override bool Is_Transform_Checked { get { return _is_tranform_checked; } set { set_field(ref _is_tranform_checked, value); } }
+        public override bool Is_Transform_Checked { get { return _is_transform_checked; } set { set_field(ref _is_transform_checked, value); } }
         public override string Attribute_File_Path { get { return attribute_path; } set { set_field(ref attribute_path, value); } }
         public override string Param_Rule_Path { get { return params_rule_path; } set { set_field(ref params_rule_path, value); } }
     }

@@ -9,7 +9,7 @@ namespace Revit_Converter_Generic
     /// </summary>
     public class confirm_vm_base : base_vm
     {
-        internal bool _is_tranform_checked = false;
+        internal bool _is_transform_checked = false;
         internal string[] files;
         internal double rotation;
         internal double trans_x;

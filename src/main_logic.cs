@@ -37,7 +37,7 @@ namespace Revit_Converter_Generic
             }
 
             // gather information of all files
-            string success_ids_str = "";
+            string result_msg = "";
             string failure_files_str = "";
             string compile_msg;
 
@@ -51,8 +51,8 @@ namespace Revit_Converter_Generic
             var set_template_cmd = cmds.FirstOrDefault(x => x.command_name == "set-family-template");
             // With no template command, the empty name sends family_template_path to the default
             // template.
-            string user_specificed_template_name = set_template_cmd == null ? "" : set_template_cmd.tokens[0];
-            rfa.family_template = df_locations.family_template_path(user_specificed_template_name);
+            string user_specified_template_name = set_template_cmd == null ? "" : set_template_cmd.tokens[0];
+            rfa.family_template = df_locations.family_template_path(user_specified_template_name);
 
             rfa_handler rh = new rfa_handler();
             rh.df_locations = df_locations;
@@ -129,13 +129,13 @@ namespace Revit_Converter_Generic
             }
             catch (Exception)
             {
-                success_ids_str += "\nProject File is not saved. ";
+                result_msg += "\nProject File is not saved. ";
             }
             if (failure_files_str != string.Empty)
             {
-                success_ids_str += string.Format("\nFailed : {0} ", failure_files_str);
+                result_msg += string.Format("\nFailed : {0} ", failure_files_str);
             }
-            return success_ids_str;
+            return result_msg;
         }
 
     }
